@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Windows.Controls;
+using System.Windows.Media.Imaging;
 using Flashlight;
 using PhoneStandIn;
 using Xunit;
@@ -27,10 +28,22 @@ namespace Flashlight.Tests
 
         protected static string Text(string name) => Named<TextBlock>(name).Text;
 
+        protected static string ImageOf(string name) => ((BitmapImage)Named<Image>(name).Source).UriSource.OriginalString;
+
+        protected static Slider Strobe => Named<Slider>("SliderStrobe");
+
         protected static MainPage Launch()
         {
             PhoneHost.Launch<App>();
             return (MainPage)PhoneHost.Page;
+        }
+
+        /// <summary>Opens the settings page from the main page's app bar and clicks the named check boxes.</summary>
+        protected static void ChangeSettings(params string[] checkBoxes)
+        {
+            PhoneHost.Click(((MainPage)PhoneHost.Page).ApplicationBar.Buttons[0]);
+            foreach (var name in checkBoxes)
+                PhoneHost.Click(Named<CheckBox>(name));
         }
     }
 }

@@ -669,7 +669,10 @@ namespace Flashlight
                 // Update Battery
                 BatteryRemainingChargePercentChanged(new object(), new object());
 
-                // Add Camera Buttons
+                // Add Camera Buttons. Loaded runs again on each return to this page, so the
+                // handlers are removed first and each press is handled once.
+                CameraButtons.ShutterKeyPressed -= CameraButtons_ShutterKeyPressed;
+                CameraButtons.ShutterKeyReleased -= CameraButtons_ShutterKeyReleased;
                 CameraButtons.ShutterKeyPressed += CameraButtons_ShutterKeyPressed;
                 CameraButtons.ShutterKeyReleased += CameraButtons_ShutterKeyReleased;
 
