@@ -166,6 +166,10 @@ namespace Flashlight
                 // Set value to strobe maximum = constant on
                 SliderStrobe.Value = SliderStrobe.Maximum;
             }
+
+            // A new Maximum below the value already moves the slider there, and then setting Value
+            // raises no change; the skip is cleared so it can't swallow the user's next move.
+            SliderStrobe.Tag = false;
         }
 
         // Load the localized strings for the AppBar items.
