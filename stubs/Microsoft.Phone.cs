@@ -15,23 +15,13 @@ namespace System.Windows.Navigation
 
     public class NavigationEventArgs : EventArgs
     {
-        public NavigationEventArgs(Uri uri, object content, NavigationMode mode) { Uri = uri; Content = content; NavigationMode = mode; }
-        public Uri Uri { get; private set; }
-        public object Content { get; private set; }
+        public NavigationEventArgs(NavigationMode mode) { NavigationMode = mode; }
         public NavigationMode NavigationMode { get; private set; }
     }
 
-    public class NavigationFailedEventArgs : EventArgs
-    {
-        public NavigationFailedEventArgs(Uri uri) { Uri = uri; }
-        public Uri Uri { get; private set; }
-        public bool Handled { get; set; }
-    }
+    public class NavigationFailedEventArgs : EventArgs { }
 
-    public class JournalEntry
-    {
-        public Uri Source { get; internal set; }
-    }
+    public class JournalEntry { }
 
     public class NavigationContext
     {
@@ -63,8 +53,7 @@ namespace Microsoft.Phone.Controls
     public class PhoneApplicationFrame : ContentControl
     {
         internal static PhoneApplicationFrame Last;
-        readonly Stack<KeyValuePair<Uri, PhoneApplicationPage>> backStack = new Stack<KeyValuePair<Uri, PhoneApplicationPage>>();
-        Uri source;
+        readonly Stack<PhoneApplicationPage> backStack = new Stack<PhoneApplicationPage>();
 
         public PhoneApplicationFrame() { Last = this; }
 
@@ -82,7 +71,7 @@ namespace Microsoft.Phone.Controls
             var xaml = XamlLoader.Read(assembly, parts[0]);
             if (xaml == null)
             {
-                NavigationFailed?.Invoke(this, new NavigationFailedEventArgs(uri));
+                NavigationFailed?.Invoke(this, new NavigationFailedEventArgs());
                 return false;
             }
             var page = (PhoneApplicationPage)Activator.CreateInstance(XamlLoader.ClassOf(xaml, assembly));
@@ -92,29 +81,28 @@ namespace Microsoft.Phone.Controls
                 foreach (var pair in parts[1].Split('&').Select(p => p.Split('=')))
                     page.NavigationContext.QueryString[Uri.UnescapeDataString(pair[0])] = pair.Length > 1 ? Uri.UnescapeDataString(pair[1]) : "";
             if (Content is PhoneApplicationPage current)
-                backStack.Push(new KeyValuePair<Uri, PhoneApplicationPage>(source, current));
-            Show(uri, page, NavigationMode.New);
+                backStack.Push(current);
+            Show(page, NavigationMode.New);
             return true;
         }
 
         public void GoBack()
         {
-            var entry = backStack.Pop();
-            Show(entry.Key, entry.Value, NavigationMode.Back);
+            Show(backStack.Pop(), NavigationMode.Back);
         }
 
         public JournalEntry RemoveBackEntry()
         {
             if (backStack.Count == 0)
                 return null;
-            return new JournalEntry { Source = backStack.Pop().Key };
+            backStack.Pop();
+            return new JournalEntry();
         }
 
-        void Show(Uri uri, PhoneApplicationPage page, NavigationMode mode)
+        void Show(PhoneApplicationPage page, NavigationMode mode)
         {
-            source = uri;
             Content = page;
-            var e = new NavigationEventArgs(uri, page, mode);
+            var e = new NavigationEventArgs(mode);
             page.NavigatedTo(e);
             Navigated?.Invoke(this, e);
             page.RaiseLoaded();

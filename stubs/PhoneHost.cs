@@ -94,7 +94,7 @@ namespace PhoneStandIn
         public static void Activate() => Do(() =>
         {
             PhoneApplicationService.Current.RaiseActivated();
-            Page.NavigatedTo(new NavigationEventArgs(null, Page, NavigationMode.Back));
+            Page.NavigatedTo(new NavigationEventArgs(NavigationMode.Back));
         });
 
         public static void Close()

@@ -23,11 +23,7 @@ namespace System.Windows
         public T NewValue { get; private set; }
     }
 
-    public class ApplicationUnhandledExceptionEventArgs : EventArgs
-    {
-        public Exception ExceptionObject { get; set; }
-        public bool Handled { get; set; }
-    }
+    public class ApplicationUnhandledExceptionEventArgs : EventArgs { }
 
     public class ResourceDictionary : Dictionary<object, object> { }
 
@@ -157,7 +153,6 @@ namespace System.Windows.Threading
         long due;
 
         public TimeSpan Interval { get; set; }
-        public bool IsEnabled => running.Contains(this);
         public event EventHandler Tick;
 
         public void Start()
