@@ -30,6 +30,10 @@ namespace Flashlight.Tests
 
         protected static string ImageOf(string name) => ((BitmapImage)Named<Image>(name).Source).UriSource.OriginalString;
 
+        /// <summary>Clicks the page's button or link that shows the given text.</summary>
+        protected static void ClickLabelled<T>(string content) where T : ButtonBase =>
+            PhoneHost.Click(PhoneHost.Find<T>(PhoneHost.Page, b => (string)b.Content == content));
+
         protected static Slider Strobe => Named<Slider>("SliderStrobe");
 
         protected static MainPage Launch()

@@ -21,7 +21,7 @@ namespace Flashlight.Tests
         static void OpenIcons()
         {
             ChangeSettings();
-            PhoneHost.Click(PhoneHost.Find<Button>(PhoneHost.Page, b => (string)b.Content == "tile icons"));
+            ClickLabelled<Button>("tile icons");
         }
 
         static void Pin(int design)
@@ -143,7 +143,7 @@ namespace Flashlight.Tests
 
             PhoneHost.Back();
             PhoneHost.Click(Named<CheckBox>("CheckBoxEnableLiveTiles"));
-            PhoneHost.Click(PhoneHost.Find<Button>(PhoneHost.Page, b => (string)b.Content == "tile icons"));
+            ClickLabelled<Button>("tile icons");
             Assert.Equal(new[] { 5 }, FramedDesigns);
             Pin(0);
             Assert.IsType<FlipTileData>(SecondaryTiles.Single().Data);

@@ -84,7 +84,7 @@ namespace Flashlight.Tests
             PhoneHost.Frame.Navigate(new Uri("/WindowsStore.xaml?SelectedIndex=1", UriKind.Relative));
             Assert.Equal(1, Named<Pivot>("PivotMain").SelectedIndex);
             Assert.Equal("Loading...", Text("TextBoxStoreErrorDetails"));
-            PhoneHost.Click(PhoneHost.Find<Button>(PhoneHost.Page, b => (string)b.Content == "my other apps"));
+            ClickLabelled<Button>("my other apps");
             Assert.Contains("MarketplaceSearchTask: SearchTerms=Alex Marlowe", Shown.ToString());
         }
 
@@ -95,7 +95,7 @@ namespace Flashlight.Tests
             PhoneHost.Click(page.ApplicationBar.MenuItems[2]);
             Assert.Equal("Version: 1.0.0.0", Text("TextBlockVersion"));
             foreach (var link in new[] { "email feedback", "other apps", "rate this app" })
-                PhoneHost.Click(PhoneHost.Find<HyperlinkButton>(PhoneHost.Page, b => (string)b.Content == link));
+                ClickLabelled<HyperlinkButton>(link);
 
             var lines = Shown.ToString().Split('\n');
             Assert.StartsWith(Feedback, lines[0]);
