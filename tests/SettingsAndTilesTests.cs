@@ -145,6 +145,8 @@ namespace Flashlight.Tests
             PhoneHost.Click(Named<CheckBox>("CheckBoxEnableLiveTiles"));
             ClickLabelled<Button>("tile icons");
             Assert.Equal(new[] { 5 }, FramedDesigns);
+            PhoneHost.Click(PhoneHost.Page.ApplicationBar.Buttons[0]);
+            Assert.EndsWith("type=5", SecondaryTiles.Single().NavigationUri.OriginalString);
             Pin(0);
             Assert.IsType<FlipTileData>(SecondaryTiles.Single().Data);
             Assert.Equal(0, SecondaryTiles.Single().Data.Count);

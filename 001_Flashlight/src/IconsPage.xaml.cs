@@ -134,8 +134,8 @@ namespace Flashlight
         }
 
         /// <summary>
-        /// Defaults to design 0, which matches the fallback highlight in the Loaded handler. It is
-        /// not restored from a pinned tile, so pinning without tapping uses 0.
+        /// Defaults to design 0, which matches the fallback highlight in the Loaded handler. The
+        /// Loaded handler sets it to the pinned tile's design, so pinning without tapping keeps it.
         /// </summary>
         private int iconSelectionIndex = 0;
 
@@ -297,9 +297,13 @@ namespace Flashlight
                         Rectangle7.Visibility = System.Windows.Visibility.Visible;
                         break;
                     default:
+                        secondaryTileIndex = 0;
                         Rectangle0.Visibility = System.Windows.Visibility.Visible;
                         break;
                 }
+
+                // The highlighted design is the selection
+                iconSelectionIndex = secondaryTileIndex;
             }
             catch (Exception ex)
             {
