@@ -93,8 +93,10 @@ namespace Flashlight.Tests
             Assert.Equal(new[] { 0.15, 60, 60 }, new[] { Strobe.Minimum, Strobe.Maximum, Strobe.Value });
             Assert.Equal("Strobe - Constant On", Text("TextBlockStrobe"));
 
+            PhoneHost.Tap(Named<UIElement>("ImagePowerButton"));
             ChangeSettings("CheckBoxStrobeDomainFrequency");
             PhoneHost.Back();
+            Assert.False(PhoneHost.TorchLit);
             Assert.Equal(new[] { 0, 2.0, 2.0 }, new[] { Strobe.Minimum, Strobe.Maximum, Strobe.Value });
             Strobe.Value = 0.49;
             Assert.Equal("Strobe → 0.500 s, 1.000 Hz, 60 BPM", Text("TextBlockStrobe"));

@@ -132,7 +132,7 @@ namespace Flashlight
 
         /// <summary>
         /// Reconfigures the slider for the current strobe domain and parks it at Maximum, which
-        /// means constant on. Tag is set before Value because setting Value raises
+        /// means constant on. Tag is set before the range and Value because moving the value raises
         /// SliderStrobe_ValueChanged, and a true Tag makes that handler skip one change. Passing
         /// true during construction keeps the first change from cycling the camera.
         /// </summary>
@@ -140,35 +140,35 @@ namespace Flashlight
         {
             if (AppSettings.StrobeDomainFrequency)
             {
+                // Set tag to "true" = initialization if needed, before a new range can move the value
+                SliderStrobe.Tag = isInitialization;
+
                 // Strobe domain is frequency: 0.15 Hz to 60 Hz
                 SliderStrobe.Minimum = 0.15;
                 SliderStrobe.Maximum = 60;
                 SliderStrobe.SmallChange = 0.01;
                 SliderStrobe.LargeChange = 1;
 
-                // Set tag to "true" = initialization if needed
-                SliderStrobe.Tag = isInitialization;
-
                 // Set value to strobe maximum = constant on
                 SliderStrobe.Value = SliderStrobe.Maximum;
             }
             else
             {
+                // Set tag to "true" = initialization if needed, before a new range can move the value
+                SliderStrobe.Tag = isInitialization;
+
                 // Strobe domain is time: 0.0 msec to 2000 msec
                 SliderStrobe.Minimum = 0.0;
                 SliderStrobe.Maximum = 2.0;
                 SliderStrobe.SmallChange = 0.01;
                 SliderStrobe.LargeChange = 0.1;
 
-                // Set tag to "true" = initialization if needed
-                SliderStrobe.Tag = isInitialization;
-
                 // Set value to strobe maximum = constant on
                 SliderStrobe.Value = SliderStrobe.Maximum;
             }
 
-            // A new Maximum below the value already moves the slider there, and then setting Value
-            // raises no change; the skip is cleared so it can't swallow the user's next move.
+            // Where neither the new range nor the new Value moved the slider, no change took the
+            // skip; it is cleared so it can't swallow the user's next move.
             SliderStrobe.Tag = false;
         }
 
