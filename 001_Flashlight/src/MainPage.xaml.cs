@@ -74,8 +74,6 @@ namespace Flashlight
             // Build the localized ApplicationBar
             this.BuildLocalizedApplicationBar();
 
-            // If Battery.GetDefault returns null, subscribing throws, and every step after it in
-            // this block is skipped by the catch.
             try
             {
                 // Load the saved application settings
@@ -84,8 +82,9 @@ namespace Flashlight
                 // DefaultBattery can return null
                 _defaultBattery = Battery.GetDefault();
 
-                // Update the battery percentage
-                _defaultBattery.RemainingChargePercentChanged += BatteryRemainingChargePercentChanged;
+                // Update the battery percentage; without a battery the steps below still run
+                if (_defaultBattery != null)
+                    _defaultBattery.RemainingChargePercentChanged += BatteryRemainingChargePercentChanged;
 
                 // Initialize the timer and the callback.
                 _strobeTimer = new DispatcherTimer();
