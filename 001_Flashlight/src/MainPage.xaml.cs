@@ -8,6 +8,7 @@ using ScheduledTaskAgentWp8;
 using System;
 using System.Linq;
 using System.Runtime.InteropServices.WindowsRuntime;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -38,9 +39,14 @@ namespace Flashlight
         private DispatcherTimer _strobeTimer;
         /// <summary>
         /// The single shared camera handle. Null means not open. Every open path checks for null
-        /// first so the back camera is never opened twice.
+        /// first and opens through OpenBackCamera, so the back camera is never opened twice.
         /// </summary>
         public static AudioVideoCaptureDevice audioVideoCaptureDevice;
+        /// <summary>
+        /// The open in progress. A path that finds no handle while another path is still opening
+        /// the camera awaits this same open.
+        /// </summary>
+        private static Task<AudioVideoCaptureDevice> _cameraOpening;
 
         private bool _isScreenObscured;
         private bool _isSosModeEnabled;
@@ -491,8 +497,7 @@ namespace Flashlight
 
                 if (MainPage.audioVideoCaptureDevice == null)
                 {
-                    MainPage.audioVideoCaptureDevice = await AudioVideoCaptureDevice.OpenAsync(CameraSensorLocation.Back,
-                        AudioVideoCaptureDevice.GetAvailableCaptureResolutions(CameraSensorLocation.Back).First());
+                    MainPage.audioVideoCaptureDevice = await OpenBackCamera();
                 }
 
                 if (turnOnFlash)
@@ -531,14 +536,24 @@ namespace Flashlight
             }
         }
 
+        private static Task<AudioVideoCaptureDevice> OpenBackCamera()
+        {
+            if (_cameraOpening == null || _cameraOpening.IsCompleted)
+            {
+                _cameraOpening = AudioVideoCaptureDevice.OpenAsync(CameraSensorLocation.Back,
+                    AudioVideoCaptureDevice.GetAvailableCaptureResolutions(CameraSensorLocation.Back).First());
+            }
+
+            return _cameraOpening;
+        }
+
         private async void InitializeCameraFlash()
         {
             try
             {
                 if (MainPage.audioVideoCaptureDevice == null)
                 {
-                    MainPage.audioVideoCaptureDevice = await AudioVideoCaptureDevice.OpenAsync(CameraSensorLocation.Back,
-                        AudioVideoCaptureDevice.GetAvailableCaptureResolutions(CameraSensorLocation.Back).First());
+                    MainPage.audioVideoCaptureDevice = await OpenBackCamera();
                 }
             }
             catch (Exception ex)
@@ -553,8 +568,7 @@ namespace Flashlight
             {
                 if (MainPage.audioVideoCaptureDevice == null)
                 {
-                    MainPage.audioVideoCaptureDevice = await AudioVideoCaptureDevice.OpenAsync(CameraSensorLocation.Back,
-                        AudioVideoCaptureDevice.GetAvailableCaptureResolutions(CameraSensorLocation.Back).First());
+                    MainPage.audioVideoCaptureDevice = await OpenBackCamera();
                 }
 
                 //Check if Torch mode is supported  
@@ -606,8 +620,7 @@ namespace Flashlight
             {
                 if (MainPage.audioVideoCaptureDevice == null)
                 {
-                    MainPage.audioVideoCaptureDevice = await AudioVideoCaptureDevice.OpenAsync(CameraSensorLocation.Back,
-                        AudioVideoCaptureDevice.GetAvailableCaptureResolutions(CameraSensorLocation.Back).First());
+                    MainPage.audioVideoCaptureDevice = await OpenBackCamera();
                 }
 
                 //Check if Torch mode is supported  
