@@ -143,11 +143,11 @@ namespace Flashlight
         /// </summary>
         private void ResetStrobeScale(bool isInitialization)
         {
+            // Set tag to "true" = initialization if needed, before a new range can move the value
+            SliderStrobe.Tag = isInitialization;
+
             if (AppSettings.StrobeDomainFrequency)
             {
-                // Set tag to "true" = initialization if needed, before a new range can move the value
-                SliderStrobe.Tag = isInitialization;
-
                 // Strobe domain is frequency: 0.15 Hz to 60 Hz
                 SliderStrobe.Minimum = 0.15;
                 SliderStrobe.Maximum = 60;
@@ -159,9 +159,6 @@ namespace Flashlight
             }
             else
             {
-                // Set tag to "true" = initialization if needed, before a new range can move the value
-                SliderStrobe.Tag = isInitialization;
-
                 // Strobe domain is time: 0.0 msec to 2000 msec
                 SliderStrobe.Minimum = 0.0;
                 SliderStrobe.Maximum = 2.0;
