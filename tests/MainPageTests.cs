@@ -27,7 +27,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void M1_StartShowsConstantOnBatteryAppBarAndLitTorch()
+        public void StartShowsConstantOnBatteryAppBarAndLitTorch()
         {
             PhoneHost.SetBattery(87);
             var page = Launch();
@@ -43,7 +43,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void M2_PowerButtonTogglesTorchAndEndsStrobe()
+        public void PowerButtonTogglesTorchAndEndsStrobe()
         {
             Launch();
             Tap("ImagePowerButton");
@@ -61,7 +61,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void M3_StrobeInTimeDomain()
+        public void StrobeInTimeDomain()
         {
             Launch();
             Strobe.Value = 0.49;
@@ -75,7 +75,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void M3_StrobeInFrequencyDomain()
+        public void StrobeInFrequencyDomain()
         {
             Launch();
             ChangeSettings("CheckBoxStrobeDomainFrequency");
@@ -87,7 +87,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void M3_MinusAndPlusStepAndStopAtTheEnds()
+        public void MinusAndPlusStepAndStopAtTheEnds()
         {
             Launch();
             Tap("ImageStrobeMinusButton");
@@ -105,7 +105,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void M3_HighlightShowsWhilePointerIsOverMinusOrPlus()
+        public void HighlightShowsWhilePointerIsOverMinusOrPlus()
         {
             Launch();
             foreach (var side in new[] { "Minus", "Plus" })
@@ -118,7 +118,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void M4_SosSignalsThePatternUntilTappedAgain()
+        public void SosSignalsThePatternUntilTappedAgain()
         {
             Launch();
             PhoneHost.Click(Named<CheckBox>("CheckBoxTapAndHold"));
@@ -141,7 +141,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void M5_TapAndHoldLightsOnlyWhilePressedAndIsRememberedOnRequest()
+        public void TapAndHoldLightsOnlyWhilePressedAndIsRememberedOnRequest()
         {
             Launch();
             PhoneHost.Click(Named<CheckBox>("CheckBoxTapAndHold"));
@@ -168,7 +168,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void M6_ShutterKeyTogglesWithDebounce()
+        public void ShutterKeyTogglesWithDebounce()
         {
             Launch();
             PhoneHost.PressShutter();
@@ -182,7 +182,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void M6_ShutterKeyWhileStrobingInTapAndHoldAndInSos()
+        public void ShutterKeyWhileStrobingInTapAndHoldAndInSos()
         {
             Launch();
             Tap("ImageWhiteScreenButton");
@@ -207,7 +207,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void M7_BatteryChargeUpdatesTextTilesAndLowWarning()
+        public void BatteryChargeUpdatesTextTilesAndLowWarning()
         {
             Launch();
             PhoneHost.SetBattery(25);
@@ -220,7 +220,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void M8_LockWithoutRunningUnderLockscreenStopsAndReleases()
+        public void LockWithoutRunningUnderLockscreenStopsAndReleases()
         {
             Launch();
             ChangeSettings("CheckBoxRunUnderLockscreen");
@@ -241,7 +241,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void M8_LockWhileRunningUnderLockscreenKeepsTheLight()
+        public void LockWhileRunningUnderLockscreenKeepsTheLight()
         {
             Launch();
             Assert.Equal(IdleDetectionMode.Disabled, PhoneApplicationService.Current.ApplicationIdleDetectionMode);
@@ -262,7 +262,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void M9_DeactivationSavesSettingsAndReleasesAnIdleCamera()
+        public void DeactivationSavesSettingsAndReleasesAnIdleCamera()
         {
             Launch();
             PhoneHost.Deactivate();
@@ -281,7 +281,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void M9_ActivationResetsACameraThatCannotBeHad()
+        public void ActivationResetsACameraThatCannotBeHad()
         {
             Launch();
             Strobe.Value = 0.49;
@@ -300,7 +300,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void M10_WhiteScreenAndBack()
+        public void WhiteScreenAndBack()
         {
             var page = Launch();
             Tap("ImageWhiteScreenButton");

@@ -33,7 +33,7 @@ namespace Flashlight.Tests
         static int[] FramedDesigns => Enumerable.Range(0, 8).Where(i => Named<Rectangle>("Rectangle" + i).Visibility == Visibility.Visible).ToArray();
 
         [Fact]
-        public void S1_SettingsShowTheFieldsAndAChangeOutlivesTheApp()
+        public void SettingsShowTheFieldsAndAChangeOutlivesTheApp()
         {
             Launch();
             ChangeSettings();
@@ -49,7 +49,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void S1_LoadingStopsAtAWronglyTypedValueAndDefaultsAMissingOne()
+        public void LoadingStopsAtAWronglyTypedValueAndDefaultsAMissingOne()
         {
             var stored = IsolatedStorageSettings.ApplicationSettings;
             stored.Add("RunUnderLockscreen", false);
@@ -65,7 +65,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void S2_LiveTilesOffRemovesTheTaskAndResetsTheTiles()
+        public void LiveTilesOffRemovesTheTaskAndResetsTheTiles()
         {
             Launch();
             OpenIcons();
@@ -85,7 +85,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void S3_StrobeDomainChangeRescalesTheSlider()
+        public void StrobeDomainChangeRescalesTheSlider()
         {
             Launch();
             ChangeSettings("CheckBoxStrobeDomainFrequency");
@@ -103,7 +103,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void S4_IconButtonOpensTheIconsPage()
+        public void IconButtonOpensTheIconsPage()
         {
             Launch();
             OpenIcons();
@@ -113,7 +113,7 @@ namespace Flashlight.Tests
         [Theory]
         [InlineData(1, typeof(FlipTileData))]
         [InlineData(3, typeof(IconicTileData))]
-        public void T1_AgentCountsTheBatteryOnBothTiles(int design, Type tileData)
+        public void AgentCountsTheBatteryOnBothTiles(int design, Type tileData)
         {
             Launch();
             OpenIcons();
@@ -131,7 +131,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void T2_IconsPageFramesAndPinsOneSecondaryTile()
+        public void IconsPageFramesAndPinsOneSecondaryTile()
         {
             PhoneHost.SetBattery(64);
             Launch();

@@ -25,7 +25,7 @@ namespace Flashlight.Tests
         static void OpenStore() => PhoneHost.Click(((MainPage)PhoneHost.Page).ApplicationBar.Buttons[2]);
 
         [Fact]
-        public void P1_StoreListsTheCatalogueAndAnUnpaidPurchaseChangesNothing()
+        public void StoreListsTheCatalogueAndAnUnpaidPurchaseChangesNothing()
         {
             PhoneHost.SetStore(null, Product("light"), Product("owned"));
             PhoneHost.GrantLicense("owned");
@@ -48,7 +48,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void P1_PurchaseWithAGrantedLicenseOwnsTheItemAndThanks()
+        public void PurchaseWithAGrantedLicenseOwnsTheItemAndThanks()
         {
             PhoneHost.SetStore(null, Product("light"));
             Launch();
@@ -62,7 +62,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void P1_FailedListingOffersTryAgainWhichLoads()
+        public void FailedListingOffersTryAgainWhichLoads()
         {
             PhoneHost.SetStore("The store can't be reached.");
             Launch();
@@ -78,7 +78,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void P1_SelectedIndexOpensMoreAppsAndAnEmptyListingKeepsLoading()
+        public void SelectedIndexOpensMoreAppsAndAnEmptyListingKeepsLoading()
         {
             Launch();
             PhoneHost.Frame.Navigate(new Uri("/WindowsStore.xaml?SelectedIndex=1", UriKind.Relative));
@@ -89,7 +89,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void P2_AboutShowsTheVersionAndItsLinksShowTheTasks()
+        public void AboutShowsTheVersionAndItsLinksShowTheTasks()
         {
             var page = Launch();
             PhoneHost.Click(page.ApplicationBar.MenuItems[2]);
@@ -104,7 +104,7 @@ namespace Flashlight.Tests
         }
 
         [Fact]
-        public void P3_AppBarShowsReviewSearchAndFeedback()
+        public void AppBarShowsReviewSearchAndFeedback()
         {
             var page = Launch();
             PhoneHost.Click(page.ApplicationBar.Buttons[1]);
