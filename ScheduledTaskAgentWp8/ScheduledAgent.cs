@@ -122,28 +122,28 @@ namespace ScheduledTaskAgentWp8
                     return;
                 }
 
-                // First parse the image for both tile count and isoTileCount. Must account for these values and parse the images accordingly.
-                string[] splittedTileUIString = secondaryTile.NavigationUri.OriginalString.Split('=');
+                // First parse the image for both tile count and iconic tile count. Must account for these values and parse the images accordingly.
+                string[] tileUriParts = secondaryTile.NavigationUri.OriginalString.Split('=');
 
-                // Parse for iso type
-                var val = 0;
+                // Parse for the tile style
+                var tileStyle = 0;
                 // The style number is the third '='-separated piece of the URI, so
                 // "/Main.xaml?secondary=x=3" gives 3. Fewer pieces or a non-number fall back to 0,
                 // the flip style.
-                if (splittedTileUIString.Length > 2)
+                if (tileUriParts.Length > 2)
                 {
-                    if (!Int32.TryParse(splittedTileUIString[2], out val))
-                        val = 0;
+                    if (!Int32.TryParse(tileUriParts[2], out tileStyle))
+                        tileStyle = 0;
                 }
                 else
                 {
-                    val = 0;
+                    tileStyle = 0;
                 }
 
                 // The style number picks the icon pair, so every value the URI can carry needs an
                 // IconicTileSmallN.png and IconicTileMediumN.png in Assets/Icons.
-                var tileSmallImageUri = "/Assets/Icons/IconicTileSmall" + val + ".png";
-                var tileMediumImageUri = "/Assets/Icons/IconicTileMedium" + val + ".png";
+                var tileSmallImageUri = "/Assets/Icons/IconicTileSmall" + tileStyle + ".png";
+                var tileMediumImageUri = "/Assets/Icons/IconicTileMedium" + tileStyle + ".png";
 
                 Battery myBattery = Battery.GetDefault();
 
@@ -151,41 +151,41 @@ namespace ScheduledTaskAgentWp8
                 ShellTileData newTileData = null;
 
                 // Prepare Standard Tiles
-                var cycleTileData = new FlipTileData();
-                cycleTileData.Count = myBattery.RemainingChargePercent;
+                var flipTileData = new FlipTileData();
+                flipTileData.Count = myBattery.RemainingChargePercent;
 
-                cycleTileData.SmallBackgroundImage = new Uri(tileSmallImageUri, UriKind.Relative);
-                cycleTileData.BackgroundImage = new Uri(tileMediumImageUri, UriKind.Relative);
-                cycleTileData.BackContent = string.Empty;
-                cycleTileData.BackBackgroundImage = null;
-                cycleTileData.BackTitle = string.Empty;
-                cycleTileData.WideBackBackgroundImage = null;
-                cycleTileData.WideBackContent = string.Empty;
+                flipTileData.SmallBackgroundImage = new Uri(tileSmallImageUri, UriKind.Relative);
+                flipTileData.BackgroundImage = new Uri(tileMediumImageUri, UriKind.Relative);
+                flipTileData.BackContent = string.Empty;
+                flipTileData.BackBackgroundImage = null;
+                flipTileData.BackTitle = string.Empty;
+                flipTileData.WideBackBackgroundImage = null;
+                flipTileData.WideBackContent = string.Empty;
 
-                cycleTileData.Title = "Flashlight";
+                flipTileData.Title = "Flashlight";
 
                 // Prepare Iconic Tiles
-                var isoTileData = new IconicTileData();
-                isoTileData.Title = "Flashlight";
-                isoTileData.Count = myBattery.RemainingChargePercent;
-                isoTileData.SmallIconImage = new Uri(tileSmallImageUri, UriKind.Relative);
-                isoTileData.IconImage = new Uri(tileMediumImageUri, UriKind.Relative);
+                var iconicTileData = new IconicTileData();
+                iconicTileData.Title = "Flashlight";
+                iconicTileData.Count = myBattery.RemainingChargePercent;
+                iconicTileData.SmallIconImage = new Uri(tileSmallImageUri, UriKind.Relative);
+                iconicTileData.IconImage = new Uri(tileMediumImageUri, UriKind.Relative);
                 // Alpha 0 makes the background fully transparent.
-                isoTileData.BackgroundColor = new Color() {A = 0, R = 0, G = 0, B = 0};
-                isoTileData.WideContent1 = "";
-                isoTileData.WideContent2 = "";
-                isoTileData.WideContent3 = "";
+                iconicTileData.BackgroundColor = new Color() {A = 0, R = 0, G = 0, B = 0};
+                iconicTileData.WideContent1 = "";
+                iconicTileData.WideContent2 = "";
+                iconicTileData.WideContent3 = "";
 
                 // Only 0 to 7 pick a tile style. Any other number leaves newTileData null, and the
                 // Update call below receives null for that tile.
-                switch (val)
+                switch (tileStyle)
                 {
                     // only update the image
                     case 0:
                     case 1:
                         {
-                            // Update Cycle Tiles
-                            newTileData = cycleTileData;
+                            // Update Flip Tiles
+                            newTileData = flipTileData;
                             break;
                         }
 
@@ -197,8 +197,8 @@ namespace ScheduledTaskAgentWp8
                     case 6:
                     case 7:
                         {
-                            // Update Icon Tiles
-                            newTileData = isoTileData;
+                            // Update Iconic Tiles
+                            newTileData = iconicTileData;
                             break;
                         }
                 }
@@ -255,62 +255,62 @@ namespace ScheduledTaskAgentWp8
                     return;
                 }
 
-                // First parse the image for both tile count and isoTileCount. Must account for these values and parse the images accordingly.
-                string[] splittedTileUIString = secondaryTile.NavigationUri.OriginalString.Split('=');
+                // First parse the image for both tile count and iconic tile count. Must account for these values and parse the images accordingly.
+                string[] tileUriParts = secondaryTile.NavigationUri.OriginalString.Split('=');
 
-                // Parse for iso type
-                var val = 0;
+                // Parse for the tile style
+                var tileStyle = 0;
                 // Same URI parsing as in UpdateSecondaryAppTile; both must stay in step so reset
                 // picks the same style and icons as update.
-                if (splittedTileUIString.Length > 2)
+                if (tileUriParts.Length > 2)
                 {
-                    if (!Int32.TryParse(splittedTileUIString[2], out val))
-                        val = 0;
+                    if (!Int32.TryParse(tileUriParts[2], out tileStyle))
+                        tileStyle = 0;
                 }
                 else
                 {
-                    val = 0;
+                    tileStyle = 0;
                 }
 
-                var tileSmallImageUri = "/Assets/Icons/IconicTileSmall" + val + ".png";
-                var tileMediumImageUri = "/Assets/Icons/IconicTileMedium" + val + ".png";
+                var tileSmallImageUri = "/Assets/Icons/IconicTileSmall" + tileStyle + ".png";
+                var tileMediumImageUri = "/Assets/Icons/IconicTileMedium" + tileStyle + ".png";
 
                 // Second create the Tile object that we want to update later, to push updated content
                 ShellTileData newTileData = null;
 
                 // Prepare Standard Tiles
-                var cycleTileData = new FlipTileData();
-                cycleTileData.Count = 0;
+                var flipTileData = new FlipTileData();
+                flipTileData.Count = 0;
 
-                cycleTileData.SmallBackgroundImage = new Uri(tileSmallImageUri, UriKind.Relative);
-                cycleTileData.BackgroundImage = new Uri(tileMediumImageUri, UriKind.Relative);
-                cycleTileData.BackContent = string.Empty;
-                cycleTileData.BackBackgroundImage = null;
-                cycleTileData.BackTitle = string.Empty;
-                cycleTileData.WideBackBackgroundImage = null;
-                cycleTileData.WideBackContent = string.Empty;
+                flipTileData.SmallBackgroundImage = new Uri(tileSmallImageUri, UriKind.Relative);
+                flipTileData.BackgroundImage = new Uri(tileMediumImageUri, UriKind.Relative);
+                flipTileData.BackContent = string.Empty;
+                flipTileData.BackBackgroundImage = null;
+                flipTileData.BackTitle = string.Empty;
+                flipTileData.WideBackBackgroundImage = null;
+                flipTileData.WideBackContent = string.Empty;
 
-                cycleTileData.Title = "Flashlight";
+                flipTileData.Title = "Flashlight";
 
                 // Prepare Iconic Tiles
-                var isoTileData = new IconicTileData();
-                isoTileData.Title = "Flashlight";
-                isoTileData.Count = 0;
-                isoTileData.SmallIconImage = new Uri(tileSmallImageUri, UriKind.Relative);
-                isoTileData.IconImage = new Uri(tileMediumImageUri, UriKind.Relative);
-                isoTileData.BackgroundColor = new Color() {A = 0, R = 0, G = 0, B = 0};
-                isoTileData.WideContent1 = "";
-                isoTileData.WideContent2 = "";
-                isoTileData.WideContent3 = "";
+                var iconicTileData = new IconicTileData();
+                iconicTileData.Title = "Flashlight";
+                iconicTileData.Count = 0;
+                iconicTileData.SmallIconImage = new Uri(tileSmallImageUri, UriKind.Relative);
+                iconicTileData.IconImage = new Uri(tileMediumImageUri, UriKind.Relative);
+                iconicTileData.BackgroundColor = new Color() {A = 0, R = 0, G = 0, B = 0};
+                iconicTileData.WideContent1 = "";
+                iconicTileData.WideContent2 = "";
+                iconicTileData.WideContent3 = "";
 
-                switch (val)
+                switch (tileStyle)
                 {
                     // only update the image
                     case 0:
                     case 1:
                         {
-                            // Update Cycle Tiles
-                            newTileData = cycleTileData;
+                            // Update Flip Tiles
+                            newTileData = flipTileData;
                             break;
                         }
 
@@ -322,8 +322,8 @@ namespace ScheduledTaskAgentWp8
                     case 6:
                     case 7:
                         {
-                            // Update Icon Tiles
-                            newTileData = isoTileData;
+                            // Update Iconic Tiles
+                            newTileData = iconicTileData;
                             break;
                         }
                 }
