@@ -259,11 +259,11 @@ namespace Flashlight
                 var pinnedTile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("secondary"));
                 if (pinnedTile != null)
                 {
-                    string[] pinnedTileName = pinnedTile.NavigationUri.OriginalString.Split('=');
-                    if (pinnedTileName.Length >= 3)
+                    string[] pinnedTileUriParts = pinnedTile.NavigationUri.OriginalString.Split('=');
+                    if (pinnedTileUriParts.Length >= 3)
                     {
                         // Unparseable or out-of-range values fall back to design 0.
-                        if (!Int32.TryParse(pinnedTileName[2], out secondaryTileIndex))
+                        if (!Int32.TryParse(pinnedTileUriParts[2], out secondaryTileIndex))
                         {
                             secondaryTileIndex = 0;
                         }
