@@ -129,7 +129,6 @@ namespace Flashlight
             }
             catch (Exception ex)
             {
-                string message = ex.Message;
             }
         }
 

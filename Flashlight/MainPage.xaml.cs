@@ -628,9 +628,9 @@ namespace Flashlight
                 if (supportedValues.ToList().Contains((uint)VideoTorchMode.Off))
                 {
                     int torchMode = Convert.ToInt32(MainPage.audioVideoCaptureDevice.GetProperty(KnownCameraAudioVideoProperties.VideoTorchMode));
-                    // A torch mode of 0 while isFlashOn is set means the flag and the hardware
+                    // A torch mode of Off while isFlashOn is set means the flag and the hardware
                     // disagree. Turning off brings them back in line.
-                    if (isFlashOn && torchMode == 0)
+                    if (isFlashOn && torchMode == (int)VideoTorchMode.Off)
                     {
                         TurnOffCameraFlash(); // Sync up flags, this shouldn't happen but no harm in putting this in, defensive programming!
                     }
@@ -908,9 +908,7 @@ namespace Flashlight
         /// </summary>
         private void CheckBoxTapAndHold_Click(object sender, RoutedEventArgs e)
         {
-            var x = CheckBoxTapAndHold.IsChecked;
-
-            if (x.Value)
+            if (CheckBoxTapAndHold.IsChecked.Value)
             {
                 TurnOffCameraFlash();
                 SetLockScreenOption(true);
@@ -926,7 +924,7 @@ namespace Flashlight
         private void ImagePowerButton_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             if (CheckBoxTapAndHold.IsChecked.Value)
-                TurnOnCameraFlash(); ;
+                TurnOnCameraFlash();
 
             if (_isSosModeEnabled)
                 TurnOffSos();

@@ -44,7 +44,7 @@ namespace Flashlight
             if (NavigationContext.QueryString.ContainsKey("SelectedIndex"))
             {
                 int selectedIndex = -1;
-                if ((Int32.TryParse(NavigationContext.QueryString["SelectedIndex"].ToString(), out selectedIndex)))
+                if (Int32.TryParse(NavigationContext.QueryString["SelectedIndex"], out selectedIndex))
                 {
                     if (selectedIndex != -1)
                     {
